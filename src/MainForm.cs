@@ -55,6 +55,7 @@ namespace HackFlagController
 						flagButton2.Checked = true;
 						break;
 				}
+				RegKey.Close();
 			}
 			acceptFlag = Value;
 			// beforeFlag keeps the startup value, so Dispose can tell whether the registry changed
@@ -235,6 +236,7 @@ namespace HackFlagController
 					RegKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(
 						@"SYSTEM\CurrentControlSet\Services\P3\Parameters");
 					RegKey.SetValue("HackFlags", Value);
+					RegKey.Close();
 					break;
 				default:
 					RegKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(
@@ -243,6 +245,7 @@ namespace HackFlagController
 					// DeleteValue keeps an absent value from throwing.
 					if (RegKey != null) {
 						RegKey.DeleteValue("HackFlags", false);
+						RegKey.Close();
 					}
 					break;
 			}
