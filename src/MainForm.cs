@@ -13,7 +13,7 @@ namespace HackFlagController
 		private System.Windows.Forms.RadioButton flagButton1;
 		private System.Windows.Forms.RadioButton flagButton2;
 		private System.Windows.Forms.Button buttonExit;
-		private System.Windows.Forms.Button button1;
+		private System.Windows.Forms.Button buttonAbout;
 		/// <summary>
 		/// 必要なデザイナ変数です。
 		/// </summary>
@@ -110,7 +110,7 @@ namespace HackFlagController
 			this.buttonAccept = new System.Windows.Forms.Button();
 			this.flagButton1 = new System.Windows.Forms.RadioButton();
 			this.buttonExit = new System.Windows.Forms.Button();
-			this.button1 = new System.Windows.Forms.Button();
+			this.buttonAbout = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
 			// flagButton2
@@ -160,20 +160,20 @@ namespace HackFlagController
 			this.buttonExit.Text = "終了";
 			this.buttonExit.Click += new System.EventHandler(this.buttonExit_Click);
 			// 
-			// button1
+			// buttonAbout
 			// 
-			this.button1.Location = new System.Drawing.Point(192, 128);
-			this.button1.Name = "button1";
-			this.button1.Size = new System.Drawing.Size(48, 23);
-			this.button1.TabIndex = 6;
-			this.button1.Text = "About";
-			this.button1.Click += new System.EventHandler(this.button1_Click);
+			this.buttonAbout.Location = new System.Drawing.Point(192, 128);
+			this.buttonAbout.Name = "buttonAbout";
+			this.buttonAbout.Size = new System.Drawing.Size(48, 23);
+			this.buttonAbout.TabIndex = 6;
+			this.buttonAbout.Text = "About";
+			this.buttonAbout.Click += new System.EventHandler(this.buttonAbout_Click);
 			// 
 			// MainForm
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 12);
 			this.ClientSize = new System.Drawing.Size(258, 167);
-			this.Controls.Add(this.button1);
+			this.Controls.Add(this.buttonAbout);
 			this.Controls.Add(this.buttonExit);
 			this.Controls.Add(this.flagButton1);
 			this.Controls.Add(this.buttonAccept);
@@ -259,7 +259,7 @@ namespace HackFlagController
 			Dispose();
 		}
 
-		private void button1_Click(object sender, System.EventArgs e)
+		private void buttonAbout_Click(object sender, System.EventArgs e)
 		{
 			MessageBox.Show(progName+"\nVersion " +
 				System.Reflection.Assembly.GetExecutingAssembly().GetName().Version+

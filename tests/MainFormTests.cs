@@ -176,7 +176,7 @@ namespace HackFlagController.Tests
 		public void AboutOpensABoxCaptionedAbout()
 		{
 			Start();
-			Assert.Equal(new[] { "About OK" }, Press(Click("button1")));
+			Assert.Equal(new[] { "About OK" }, Press(Click("buttonAbout")));
 		}
 	}
 }
